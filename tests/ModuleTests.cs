@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,16 +25,43 @@ namespace Ixvera.Ctlrsvc.Swup.Tests
             }
         }
 
-        public static SwupPersist Start(string settings = "", string services = "", string preferences = Preferences)
+        public static string Guard
+        {
+            get
+            {
+                return Path.Combine(Folder, "BootFromUsbEnabled");
+            }
+        }
+
+        public static void NewFolder()
         {
             Folder = Directory.CreateTempSubdirectory("swup").FullName;
+            Environment.SetEnvironmentVariable("INSTALLATION_GUARDS_DIR", Folder);
+        }
+
+        public static SwupPersist Start(string settings = "", string services = "", string preferences = Preferences)
+        {
+            NewFolder();
             File.WriteAllText(RemFile, "<Resource><Resource id='160' name='RES_CTLRSVC_SETTINGS'><Resource id='102'>" + preferences
                 + "</Resource>" + settings + "</Resource><Resource id='170' name='RES_SERVICES_SETTINGS'>" + services + "</Resource></Resource>");
             Environment.SetEnvironmentVariable("PERSIST_REM_FILE", RemFile);
-            Environment.SetEnvironmentVariable("INSTALLATION_GUARDS_DIR", Folder);
+            return Run();
+        }
+
+        public static SwupPersist Run()
+        {
             var module = new SwupPersist();
             Assert.True(module.RunInit());
             return module;
+        }
+
+        /// <summary>
+        /// The values of the attribute with the id in the REM file, in file order.
+        /// </summary>
+        public static string[] Stored(int attributeId)
+        {
+            return XDocument.Load(RemFile).Descendants("Attribute").Where(a => (string)a.Attribute("id") == attributeId.ToString())
+                .Select(a => (string)a.Attribute("value")).ToArray();
         }
     }
 
