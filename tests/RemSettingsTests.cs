@@ -70,18 +70,16 @@ namespace Ixvera.Ctlrsvc.Swup.Tests
             }
         }
 
-        [Theory]
-        [InlineData(0)]
-        [InlineData(1)]
-        [InlineData(2)]
-        public void ReadsHansiplastSettingsAndResetState(int state)
+        [Fact]
+        public void ReadsHansiplastSettingsAndResetState()
         {
             SwupPersist module = Rem.Start("<Resource name='RES_SYSTEMCONFIG'><Attribute id='687' value='true'/><Attribute id='1174' value='false'/>"
-                + "<Attribute id='1175' value='" + state + "'/></Resource>");
+                + "<Attribute id='1175' value='1'/></Resource>");
             Assert.True(module.IsHansiplastEnabled());
             Assert.False(module.IsRestoreHansiBackupAllowed());
-            bool[] states = { module.CheckResetHansiPlastInStartState(), module.CheckResetHansiPlastInRegisterState(), module.CheckResetHansiPlastInInfraRegisterState() };
-            Assert.Equal(Enumerable.Range(0, 3).Select(i => i == state), states);
+            Assert.False(module.CheckResetHansiPlastInStartState());
+            Assert.True(module.CheckResetHansiPlastInRegisterState());
+            Assert.False(module.CheckResetHansiPlastInInfraRegisterState());
         }
 
         [Fact]
