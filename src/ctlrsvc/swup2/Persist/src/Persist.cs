@@ -68,14 +68,14 @@ namespace Ixvera.Ctlrsvc.Swup
 
         IResource resBstModifications = mPersistServerSession.GetResourceByPath("RES_CTLRSVC_SETTINGS/RES_LIST_BST_MODIFICATIONS", out bTmp );
         Dus.Assert(bTmp, "BST_MODIFICATIONS not found");
-        IResource resbstModification = resBstModifications.GetFirstChildResource(ref bTmp);
+        IResource resBstModification = resBstModifications.GetFirstChildResource(ref bTmp);
         while (bTmp)
         {
             BstModification bm = new BstModification();
-            bm.Id = resbstModification.GetIntAttribute(0x4c);
-            bm.Name = resbstModification.GetStringAttribute(0x3e);
-            bm.Description = resbstModification.GetStringAttribute(0x14d);
-            bm.Enabled = resbstModification.GetBooleanAttribute(0x5c);
+            bm.Id = resBstModification.GetIntAttribute(0x4c);
+            bm.Name = resBstModification.GetStringAttribute(0x3e);
+            bm.Description = resBstModification.GetStringAttribute(0x14d);
+            bm.Enabled = resBstModification.GetBooleanAttribute(0x5c);
 
             Dus.Trace2("BstModification found: " + bm.Id + " : " + bm.Name + " : " + bm.Description + " : " + bm.Enabled);
             list.Add(bm);
@@ -86,8 +86,7 @@ namespace Ixvera.Ctlrsvc.Swup
                 bBstModification = bm.Enabled;
             }
 
-            IResource current = resbstModification;
-            resbstModification = resBstModifications.GetNextChildResource(current, ref bTmp);
+            resBstModification = resBstModifications.GetNextChildResource(resBstModification, ref bTmp);
         }
 
         return list;
@@ -216,9 +215,9 @@ namespace Ixvera.Ctlrsvc.Swup
       sb.Append(version.Revision);
       sb.Append(".");
 
-      IResource resOsVersion = mPersistServerSession.GetResourceByPath("RES_SERVICES_SETTINGS", out bool bTmp);
+      IResource resServicesSettings = mPersistServerSession.GetResourceByPath("RES_SERVICES_SETTINGS", out bool bTmp);
       Dus.Assert(bTmp, "RES_SERVICES_SETTINGS not found");
-      string localized_version = resOsVersion.GetStringAttribute(140);
+      string localized_version = resServicesSettings.GetStringAttribute(140);
       sb.Append(localized_version);
       return sb.ToString();
   }
