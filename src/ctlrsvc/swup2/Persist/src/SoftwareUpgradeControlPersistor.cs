@@ -4,7 +4,7 @@ using Ixvera.IFace.Persisti;
 using Ixvera.IFace.Swup;
 
 /// <summary>
-/// Defines all common translations used by persisof for upgrade control.
+/// Defines all common translations used by persistor for upgrade control.
 /// </summary>
 internal struct Defines
 {
@@ -27,7 +27,7 @@ namespace Ixvera.Ctlrsvc.Swup
         private readonly Ixvera.IFace.Persisti.IResource mSecurityResource;
         private readonly SecureOSPersistor mOsPersistor = new SecureOSPersistor();
 
-        private static readonly IDictionary<HansiPlastStatus, Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum> mSwup2Rem = new Dictionary<HansiPlastStatus, Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum>()
+        private static readonly IDictionary<HansiPlastStatus, Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum> mHansiStatusSwup2Rem = new Dictionary<HansiPlastStatus, Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum>()
         {
             {HansiPlastStatus.MachineUndefined, Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum.undefined},
             {HansiPlastStatus.MachineCandidate, Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum.candidate},
@@ -36,14 +36,14 @@ namespace Ixvera.Ctlrsvc.Swup
             {HansiPlastStatus.MachineApproved, Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum.approved},
         };
 
-        private static readonly IDictionary<BootFromUsbEnabled, Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum> mSwup2Rem2 = new Dictionary<BootFromUsbEnabled, Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum>()
+        private static readonly IDictionary<BootFromUsbEnabled, Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum> mUsbInstallationOnBootSwup2Rem = new Dictionary<BootFromUsbEnabled, Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum>()
         {
             {BootFromUsbEnabled.OffByDefault, Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum.off},
             {BootFromUsbEnabled.NextBootOnly, Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum.onFirst},
             {BootFromUsbEnabled.OnAlways, Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum.on},
         };
 
-        private static readonly IDictionary<Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum, HansiPlastStatus> mRem2Swup = new Dictionary<Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum, HansiPlastStatus>()
+        private static readonly IDictionary<Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum, HansiPlastStatus> mHansiStatusRem2Swup = new Dictionary<Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum, HansiPlastStatus>()
         {
             {Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum.undefined, HansiPlastStatus.MachineUndefined},
             {Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum.candidate, HansiPlastStatus.MachineCandidate},
@@ -52,7 +52,7 @@ namespace Ixvera.Ctlrsvc.Swup
             {Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum.approved, HansiPlastStatus.MachineApproved}
         };
 
-        private static readonly IDictionary<Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum, BootFromUsbEnabled> mRem2Swup2 = new Dictionary<Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum, BootFromUsbEnabled>()
+        private static readonly IDictionary<Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum, BootFromUsbEnabled> mUsbInstallationOnBootRem2Swup = new Dictionary<Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum, BootFromUsbEnabled>()
         {
             {Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum.off, BootFromUsbEnabled.OffByDefault},
             {Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum.onFirst, BootFromUsbEnabled.NextBootOnly},
@@ -113,7 +113,7 @@ namespace Ixvera.Ctlrsvc.Swup
 
             var remUsbInstOnBootStatus = (Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum)mSecurityResource.GetIntAttribute(INT32_SWUP_USB_SECURED_BOOT);
             BootFromUsbEnabled securedOption;
-            Dus.Assert(mRem2Swup2.TryGetValue(remUsbInstOnBootStatus, out securedOption), "Usb installation on boot rem to swup translation does not exists");
+            Dus.Assert(mUsbInstallationOnBootRem2Swup.TryGetValue(remUsbInstOnBootStatus, out securedOption), "Usb installation on boot rem to swup translation does not exists");
 
             // Set BootFromUsbEnabled.OnAlways value to BootFromUsbEnabled.NextBootOnly for persistency.
             if (securedOption == BootFromUsbEnabled.OnAlways)
@@ -149,7 +149,7 @@ namespace Ixvera.Ctlrsvc.Swup
                 if (d.mSecuredOption != value)
                 {
                     Ixvera.ctlrsvc.Persist.Types.RemUsbInstallationOnBootEnum remUsbInstOnBootStatus;
-                    Dus.Assert(mSwup2Rem2.TryGetValue(value, out remUsbInstOnBootStatus), "BootFromUsbEnabled swup to rem translation does not exists");
+                    Dus.Assert(mUsbInstallationOnBootSwup2Rem.TryGetValue(value, out remUsbInstOnBootStatus), "BootFromUsbEnabled swup to rem translation does not exists");
                     mSecurityResource.SetIntAttribute(INT32_SWUP_USB_SECURED_BOOT, (int)remUsbInstOnBootStatus);
 
                     // Secure boot
@@ -215,7 +215,7 @@ namespace Ixvera.Ctlrsvc.Swup
         {
             Dus.Trace2("Set Hansiplast status:" + status);
             Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum remHansiStatus;
-            Dus.Assert(mSwup2Rem.TryGetValue(status, out remHansiStatus), "Hansi swup to rem translation does not exists");
+            Dus.Assert(mHansiStatusSwup2Rem.TryGetValue(status, out remHansiStatus), "Hansi swup to rem translation does not exists");
             mSecurityResource.SetIntAttribute(INT32_SWUP_CANDIDATE_STATUS, (int)remHansiStatus);
         }
 
@@ -228,7 +228,7 @@ namespace Ixvera.Ctlrsvc.Swup
             Dus.Trace2("Get hansiplast status");
             HansiPlastStatus status;
             var remHansiStatus = (Ixvera.ctlrsvc.Persist.Types.RemHansiplastStatusEnum)mSecurityResource.GetIntAttribute(INT32_SWUP_CANDIDATE_STATUS);
-            Dus.Assert(mRem2Swup.TryGetValue(remHansiStatus, out status), "Hansi rem to swup translation does not exists");
+            Dus.Assert(mHansiStatusRem2Swup.TryGetValue(remHansiStatus, out status), "Hansi rem to swup translation does not exists");
             return status;
         }
 
