@@ -63,7 +63,7 @@ namespace Ixvera.Ctlrsvc.Swup
     {
         Dus.Trace2("GetAvailableBstModifications");
         idEnabledModification = -1;
-        bool bTmp, bBstModification = false;
+        bool bTmp, bEnabledModificationFound = false;
         List<BstModification> list = new List<BstModification>();
 
         IResource resBstModifications = mPersistServerSession.GetResourceByPath("RES_CTLRSVC_SETTINGS/RES_LIST_BST_MODIFICATIONS", out bTmp );
@@ -82,8 +82,8 @@ namespace Ixvera.Ctlrsvc.Swup
             if (bm.Enabled)
             {
                 idEnabledModification = bm.Id;
-                Dus.Assert(!bBstModification, "Only one BST modification can be enabled at the same time");
-                bBstModification = bm.Enabled;
+                Dus.Assert(!bEnabledModificationFound, "Only one BST modification can be enabled at the same time");
+                bEnabledModificationFound = bm.Enabled;
             }
 
             resBstModification = resBstModifications.GetNextChildResource(resBstModification, ref bTmp);
